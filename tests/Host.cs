@@ -26,7 +26,7 @@ namespace BirthdayPhotos.Tests
 
         static Host()
         {
-            foreach (var file in new[] { "Photos/hoarding bug.png", "Photos/bee.png", "Photos/beehive.png", "Photos/mom.png", "Photos2/grandma.png", "Paintings/classic_painting.png" })
+            foreach (var file in new[] { "Photos/hoarding bug.png", "Photos/bee.png", "Photos/bee hive.png", "Photos/mom.png", "Photos2/grandma.png", "Paintings/classic_painting.png" })
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(Dir, file)));
                 File.WriteAllBytes(Path.Combine(Dir, file), Png);

@@ -173,8 +173,8 @@ namespace BirthdayPhotos.Tests
         public void ChoosePrefersTheShortestMatchingNameThenAStableHash()
         {
             Assert.Equal("bee.png", Plugin.MainPhotos.Choose("Bee", out var reason).FileName);
-            Assert.Equal("по имени файла", reason);
-            Assert.Equal("hoarding bug.png", Plugin.MainPhotos.Choose("Hoarding_bug", out _).FileName);
+            Assert.Equal("hoarding bug.png", Plugin.MainPhotos.Choose("Hoarding_bug", out var normalisedReason).FileName);
+            Assert.Equal(new[] { "по имени файла", "по имени файла" }, new[] { reason, normalisedReason });
 
             // Fresh libraries, so the hash and not a cached choice is what gives the same photo.
             PhotoLibrary Fresh() { var library = new PhotoLibrary("Photos"); library.Load(Path.Combine(Dir, "Photos")); return library; }
