@@ -61,14 +61,14 @@ Spawn<GrabbableObject>("Flashlight", Lit("FlashlightMat")).itemProperties = flas
 Spawn<GrabbableObject>("Clipboard", Lit("ClipboardMat")).itemProperties = clipboard;
 var paintings = new[] { Lit("LethalGothicPainting"), Lit("Posters (Instance)"), Lit("RuinsByTheSea") };
 
-new GameObject("RoundManager").AddComponent<RoundManager>().FinishGeneratingLevel();
+var roundManager = new GameObject("RoundManager").AddComponent<RoundManager>();
+roundManager.FinishGeneratingLevel();
 for (int i = 0; i < 3; i++) Engine.RunFrame();
 
 maskedEnemy.GetComponent<MeshRenderer>().sharedMaterials = new[] { Lit("BunnySuit") };
 maskedEnemy.SetSuit(2);
 scrap.GetComponent<MeshRenderer>().sharedMaterials = new[] { scrapMaterial };
 Engine.RunFrame();
-var roundManager = Resources.FindObjectsOfTypeAll<RoundManager>()[0];
 roundManager.SyncScrapValuesClientRpc(new[] { new NetworkObjectReference(scrap.GetComponent<NetworkObject>()) }, new[] { 40 });
 
 Console.WriteLine();
