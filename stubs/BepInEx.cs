@@ -27,7 +27,6 @@ namespace BepInEx
 
     public class PluginInfo
     {
-        public BepInPlugin Metadata { get; set; }
         /// <summary>Path of the plug-in's DLL as the loader found it.</summary>
         public string Location { get; set; }
     }
