@@ -59,7 +59,8 @@ namespace BirthdayPhotos
                     if (!ImageConversion.LoadImage(texture, File.ReadAllBytes(file), true))
                     {
                         Plugin.Log.LogError($"[{Name}] Не удалось прочитать картинку: {file}");
-                        // The texture created for a failed file is not added to the library.
+                        // The texture created for a failed file is destroyed, not added to the library.
+                        UnityEngine.Object.Destroy(texture);
                         continue;
                     }
                     texture.name = "BirthdayPhoto_" + Path.GetFileName(file);

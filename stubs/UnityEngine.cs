@@ -26,6 +26,7 @@ namespace UnityEngine
         public virtual string name { get; set; }
         public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => _id;
+        public static void Destroy(Object obj) => All.Remove(obj);
     }
 
     public class ScriptableObject : Object { }
